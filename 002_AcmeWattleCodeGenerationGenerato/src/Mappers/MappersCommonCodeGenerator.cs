@@ -1,0 +1,282 @@
+using System;
+using System.Text;
+using Acme.Wattle.CodeGeneration.Generators.Schem;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Text;
+
+namespace Acme.Wattle.CodeGeneration.Generators.Mappers
+{
+    /// <summary>
+    /// Generates the storage-independent code: well-known field ids and the SchemaQueriesProvider
+    /// with query builder methods.
+    /// </summary>
+    public class MappersCommonCodeGenerator : IMappersCodeGenerator
+    {
+        private StringBuilder m_text;
+
+        public void Generate(SourceProductionContext context, string fileName, SchemaModel schemaModel)
+        {
+            // Only the first mapper group is used. The shared code is assumed to be the same
+            // across storages, and an empty Mappers list throws here.
+            string code = DoGenerate(schemaModel.Mappers[0]);
+            context.AddSource(fileName, SourceText.From(code, Encoding.UTF8));
+        }
+
+        private string DoGenerate(SchemaMappers schemaMappers)
+        {
+            if (schemaMappers == null)
+            {
+                throw new ArgumentNullException(nameof(schemaMappers));
+            }
+
+            m_text = new StringBuilder();
+            m_text.AppendLine("/*");
+            m_text.AppendLine("* Файл создан автоматически. Не редактировать вручную.");
+            m_text.AppendLine("*");
+            m_text.AppendLine("* Общий код мапперов.");
+            m_text.AppendLine("*");
+            m_text.AppendLine("* Генератор - " + GetType().FullName);
+            m_text.AppendLine("*");
+            m_text.AppendLine("*/");
+
+
+            m_text.Append(new UsingBuilder()
+                .Add("System")
+                .Add("Acme.Wattle.Common.Queries")
+                .Add("Acme.Wattle.Common.Queries.Schema")
+                .Add("Acme.Wattle.Mappers.Primitives")
+                .Add("System.Diagnostics.CodeAnalysis")
+                .Release());
+
+            m_text.AppendLine("");
+            m_text.AppendLine("#pragma warning disable 1591");
+            m_text.AppendLine("");
+            m_text.AppendLine("// ReSharper disable once CheckNamespace");
+            m_text.AppendLine("namespace " + schemaMappers.CodeGeneration.MappersCommonNamespaceName);
+            m_text.AppendLine("{");
+
+            GenerateWellknownSchemaQueriesFields(schemaMappers);
+
+            GenerateSchemaQueriesProvider(schemaMappers);
+
+            m_text.AppendLine("}");
+
+            string text = m_text.ToString();
+            // The buffer is dropped after use, so each Generate call starts from a fresh
+            // StringBuilder.
+            m_text = null;
+            return text;
+        }
+
+        private void GenerateWellknownSchemaQueriesFields(SchemaMappers schemaMappers)
+        {
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"UnusedMember.Global\")]");
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"UnusedType.Global\")]");
+            m_text.AppendLine("    public static class WellknownSchemaQueriesFields");
+            m_text.AppendLine("    {");
+
+            // A mapper gets a class only if at least one field or its identity field has Query
+            // data. The identity field is listed last, after the regular fields.
+            foreach (SchemaMapper schemaMapper in schemaMappers.Mappers)
+            {
+                bool isFields = false;
+                if (schemaMapper.Fields.Count > 0)
+                {
+                    foreach (SchemaMapperField schemaMapperField in schemaMapper.Fields)
+                    {
+                        if (schemaMapperField.Query != null)
+                        {
+                            isFields = true;
+                            break;
+                        }
+                    }
+                }
+                // IdentityField is dereferenced without a null check, so every mapper must have
+                // one.
+                if (schemaMapper.IdentityField.Query != null)
+                {
+                    isFields = true;
+                }
+
+                if (!isFields)
+                {
+                    continue;
+                }
+
+                m_text.AppendLine("        /// <summary>");
+                // ReSharper disable once StringLiteralTypo
+                m_text.Append(CodeGeneratorHelpers.GetDocCommentBody("        ", schemaMapper.Description));
+                m_text.AppendLine("        /// </summary>");
+
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine("        public static class " + CodeGeneratorHelpers.GetClassName(schemaMapper.Name));
+                m_text.AppendLine("        {");
+
+                m_text.AppendLine("            /// <summary>");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine($"            /// Идентификатр объекта.");
+                m_text.AppendLine("            /// </summary>");
+                // Ids are emitted as Guid string literals. A malformed Id compiles but then fails
+                // when the static field is initialized.
+                m_text.AppendLine($"            public static readonly Guid ObjectId = new Guid(\"{schemaMapper.Id}\");");
+                m_text.AppendLine("");
+
+                m_text.AppendLine("            /// <summary>");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine($"            /// Идентификатр полей объекта доступные для формирования фильтра.");
+                m_text.AppendLine("            /// </summary>");
+                m_text.AppendLine("            public static class Fields");
+                m_text.AppendLine("            {");
+
+                foreach (SchemaMapperField schemaMapperField in schemaMapper.Fields)
+                {
+                    if (schemaMapperField.Query != null)
+                    {
+                        m_text.AppendLine("                /// <summary>");
+                        // ReSharper disable once StringLiteralTypo
+                        m_text.Append(CodeGeneratorHelpers.GetDocCommentBody("                ", schemaMapperField.Description));
+                        m_text.AppendLine("                /// </summary>");
+                        // ReSharper disable once StringLiteralTypo
+                        m_text.AppendLine($"                public static readonly Guid {CodeGeneratorHelpers.GetPublicFieldName(schemaMapperField.Name)} = new Guid(\"{schemaMapperField.Query.Id}\");");
+                        m_text.AppendLine("");
+                    }
+                }
+
+                // Добавить идентификатор
+                if (schemaMapper.IdentityField.Query != null)
+                {
+                    m_text.AppendLine("                /// <summary>");
+                    // ReSharper disable once StringLiteralTypo
+                    m_text.Append(CodeGeneratorHelpers.GetDocCommentBody("                ", schemaMapper.IdentityField.Description));
+                    m_text.AppendLine("                /// </summary>");
+                    // ReSharper disable once StringLiteralTypo
+                    m_text.AppendLine($"                public static readonly Guid {CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.IdentityField.Name)} = new Guid(\"{schemaMapper.IdentityField.Query.Id}\");");
+                    m_text.AppendLine("");
+                }
+
+                m_text.AppendLine("            }");
+
+                m_text.AppendLine("        }");
+                m_text.AppendLine("");
+            }
+
+            m_text.AppendLine("    }");
+            m_text.AppendLine("");
+        }
+
+        private void GenerateSchemaQueriesProvider(SchemaMappers schemaMappers)
+        {
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"UnusedMember.Global\")]");
+            m_text.AppendLine("    public static class SchemaQueriesProvider");
+            m_text.AppendLine("    {");
+            m_text.AppendLine("        // ReSharper disable once MemberCanBePrivate.Global");
+            m_text.AppendLine("        // ReSharper disable once FieldCanBeMadeReadOnly.Global");
+            m_text.AppendLine("        public static SchemaQueries Schema;");
+            m_text.AppendLine("");
+            m_text.AppendLine("        static SchemaQueriesProvider()");
+            m_text.AppendLine("        {");
+            m_text.AppendLine("            Schema = new SchemaQueries();");
+            m_text.AppendLine("");
+
+            // Every mapper is registered, even one with no query fields, so its object id is
+            // always known to the schema.
+            foreach (SchemaMapper schemaMapper in schemaMappers.Mappers)
+            {
+                m_text.AppendLine("            #region Объект " + schemaMapper.Name);
+                m_text.AppendLine("            {");
+                m_text.AppendLine("                var schemaObjectQuey = new SchemaObjectQuey();");
+                m_text.AppendLine("                Schema.Objects.Add(schemaObjectQuey);");
+                m_text.AppendLine("");
+                m_text.AppendLine("                schemaObjectQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapper.Description) + ";");
+                m_text.AppendLine($"                schemaObjectQuey.Id = new Guid(\"{schemaMapper.Id}\");");
+                m_text.AppendLine("");
+
+                foreach (SchemaMapperField schemaMapperField in schemaMapper.Fields)
+                {
+                    if (schemaMapperField.Query != null)
+                    {
+                        m_text.AppendLine("                #region Поле " + schemaMapperField.Name);
+                        m_text.AppendLine("                {");
+                        m_text.AppendLine("                    var schemaObjectFieldQuey = new SchemaObjectFieldQuey();");
+                        m_text.AppendLine("                    schemaObjectQuey.Fields.Add(schemaObjectFieldQuey);");
+                        m_text.AppendLine("");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapperField.Description) + ";");
+                        m_text.AppendLine($"                    schemaObjectFieldQuey.Id = new Guid(\"{schemaMapperField.Query.Id}\");");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.GetLiteral(schemaMapperField.Query.Order) + ";");
+                        // Where is generated from Query.Order, the same value as Order.
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapperField.Query.Order) + ";");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapperField.Name) + ";");
+                        m_text.AppendLine("                }");
+                        m_text.AppendLine("                #endregion Поле " + schemaMapperField.Name);
+                        m_text.AppendLine("");
+                    }
+                }
+
+                if (schemaMapper.IdentityField.Query != null)
+                {
+                    m_text.AppendLine("                #region Поле " + schemaMapper.IdentityField.Name);
+                    m_text.AppendLine("                {");
+                    m_text.AppendLine("                    var schemaObjectFieldQuey = new SchemaObjectFieldQuey();");
+                    m_text.AppendLine("                    schemaObjectQuey.Fields.Add(schemaObjectFieldQuey);");
+                    m_text.AppendLine("");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapper.IdentityField.Description) + ";");
+                    m_text.AppendLine($"                    schemaObjectFieldQuey.Id = new Guid(\"{schemaMapper.IdentityField.Query.Id}\");");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Order) + ";");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Order) + ";");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapper.IdentityField.Name) + ";");
+                    m_text.AppendLine("                }");
+                    m_text.AppendLine("                #endregion Поле " + schemaMapper.IdentityField.Name);
+                    m_text.AppendLine("");
+                }
+
+                m_text.AppendLine("            }");
+                m_text.AppendLine("            #endregion Объект " + schemaMapper.Name);
+                m_text.AppendLine("");
+            }
+
+            m_text.AppendLine("        }");
+
+            // Two builder overloads per mapper: one that takes query text, which is null-checked
+            // in the generated code, and one without it. Both are bound to the mapper id.
+            foreach (SchemaMapper schemaMapper in schemaMappers.Mappers)
+            {
+                m_text.AppendLine("");
+                m_text.AppendLine("        /// <summary>");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine("        /// Создание конструктора текста запроса доменных объектов " + schemaMapper.Name + ".");
+                m_text.AppendLine("        /// </summary>");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine("        /// <param name=\"query\">Запрос.</param>");
+                m_text.AppendLine($"        [MapperQueryBuilder(\"{schemaMapper.Id}\")]");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine("        public static QueryBuilder " + CodeGeneratorHelpers.GetQueryBuilderMethodName(schemaMapper.Name) + "(string query)");
+                m_text.AppendLine("        {");
+                m_text.AppendLine("            if (query == null)");
+                m_text.AppendLine("            {");
+                m_text.AppendLine("                throw new ArgumentNullException(nameof(query));");
+                m_text.AppendLine("            }");
+                m_text.AppendLine("");
+
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine($"            return QueryBuilder.New(Schema, new Guid(\"{schemaMapper.Id}\"), query);");
+                m_text.AppendLine("        }");
+                m_text.AppendLine("");
+
+                m_text.AppendLine("        /// <summary>");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine("        /// Создание конструктора текста запроса доменных объектов " + schemaMapper.Name + ".");
+                m_text.AppendLine("        /// </summary>");
+                m_text.AppendLine($"        [MapperQueryBuilder(\"{schemaMapper.Id}\")]");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine("        public static QueryBuilder " + CodeGeneratorHelpers.GetQueryBuilderMethodName(schemaMapper.Name) + "()");
+                m_text.AppendLine("        {");
+                // ReSharper disable once StringLiteralTypo
+                m_text.AppendLine($"            return QueryBuilder.New(Schema, new Guid(\"{schemaMapper.Id}\"));");
+                m_text.AppendLine("        }");
+            }
+
+            m_text.AppendLine("    }");
+            m_text.AppendLine("");
+        }
+    }
+}
