@@ -18,6 +18,21 @@ namespace Acme.Wattle.CodeGeneration.Common
         /// <summary>
         /// Выполнить обновления данных для записи безусловно.
         /// </summary>
-        UpdateDirect = 2
+        UpdateDirect = 2,
+
+        /// <summary>
+        /// Выполнить обновления данных для записи безусловно.
+        /// </summary>
+        UpdateAlways = UpdateDirect,
+
+        /// <summary>
+        /// Обычное обновление данных.
+        /// </summary>
+        Normal = 3,
+
+        /// <summary>
+        /// Выполнять обновление данных при скрытии записи.
+        /// </summary>
+        UpdateHide = 4
     }
 }

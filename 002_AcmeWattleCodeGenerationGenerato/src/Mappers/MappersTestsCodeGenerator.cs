@@ -34,7 +34,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 throw new ArgumentNullException(nameof(schemaMappers));
             }
 
-            if (schemaMappers.Storage == Common.SchemaMapperStorage.Sql)
+            if (schemaMappers.Storage == Common.SchemaMapperStorage.SqlServer)
             {
                 var generator = new SqlServerMappersTestsCodeGenerator();
                 return generator.Generate(schemaMappers);
@@ -45,7 +45,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 return generator.Generate(schemaMappers);
             }
 
-            // Any storage kind other than Sql or PostgreSql ends here, which stops generation with
+            // Any storage kind other than SqlServer or PostgreSql ends here, which stops generation with
             // an error.
             throw new InvalidOperationException($"Хранилище '{schemaMappers.Storage}' не поддерживается.");
         }

@@ -446,7 +446,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     getRandomValueTypedGenerate += storageField.Size.Value.ToString(CultureInfo.InvariantCulture);
                 }
 
-                m_text.AppendLine(string.Format(template, CodeGeneratorHelpers.GetPublicFieldName(field.Name), CodeGeneratorHelpers.GetTypeName(field.Type), getRandomValueTypedGenerate));
+                m_text.AppendLine(string.Format(template, CodeGeneratorHelpers.GetPublicFieldName(field.Name), CodeGeneratorHelpers.GetTypeName(field.Type, field.IsNullableType), getRandomValueTypedGenerate));
             }
 
             // With emulated deletion, the availability flag is set to true, so a new record is

@@ -1,0 +1,21 @@
+namespace Acme.Wattle.CodeGeneration.Generators.Schem {
+    using System;
+    using System.Xml.Linq;
+    using Acme.Wattle.CodeGeneration.Common;
+
+    /// <summary>
+    /// Описывает свойства хранилища поля для запросов.
+    /// </summary>
+    [CLSCompliant(false)]
+    public abstract class BaseSchemaMapperFieldQueryStorage : BaseSchemaStorage<BaseSchemaMapperFieldQueryStorage> {
+
+        /// <summary>
+        /// Считывает данные из XML.
+        /// </summary>
+        /// <param name="node">Корневой XML узел, содержащий данные.</param>
+        /// <param name="storage">Тип хранилища данных объектной модели.</param>
+        public static BaseSchemaMapperFieldQueryStorage FromXml(XElement node, SchemaMapperStorage storage) {
+            return Read(node, storage, SchemaMapperFieldQueryStoragePostgreSql.FromXml, SchemaMapperFieldQueryStorageSqlServer.FromXml);
+        }
+    }
+}

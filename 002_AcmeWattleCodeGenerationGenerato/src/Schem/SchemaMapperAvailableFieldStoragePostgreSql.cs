@@ -1,0 +1,85 @@
+namespace Acme.Wattle.CodeGeneration.Generators.Schem {
+    using System;
+    using System.Xml.Linq;
+    using Acme.Wattle.Primitives;
+
+    /// <summary>
+    /// Описывает свойства поля доступности в таблице PostgreSql.
+    /// </summary>
+    [CLSCompliant(false)]
+    public sealed class SchemaMapperAvailableFieldStoragePostgreSql : BaseSchemaMapperAvailableFieldStorage {
+
+        /// <summary>
+        /// Возвращает или задает имя поля в таблице.
+        /// </summary>
+        public string Name;
+
+        /// <summary>
+        /// Возвращает или задает признак имени в кавычках.
+        /// </summary>
+        public bool IsQuotedName;
+
+        /// <summary>
+        /// Возвращает или задает тип поля в базе данных.
+        /// </summary>
+        public LocalNpgsqlDbType Type;
+
+        /// <summary>
+        /// Выполняет копирование объекта.
+        /// </summary>
+        /// <param name="schema">Копируемый объект.</param>
+        private SchemaMapperAvailableFieldStoragePostgreSql(SchemaMapperAvailableFieldStoragePostgreSql schema)
+            : this() {
+            this.Name = schema.Name;
+            this.IsQuotedName = schema.IsQuotedName;
+            this.Type = schema.Type;
+        }
+
+        /// <summary>
+        /// Инициализирует экземпляр <see cref="SchemaMapperAvailableFieldStoragePostgreSql"/>.
+        /// </summary>
+        public SchemaMapperAvailableFieldStoragePostgreSql() {
+        }
+
+        /// <summary>
+        /// Сохраняет данные поля в виде XML.
+        /// </summary>
+        /// <param name="node">Корневой XML узел, к которому добавятся данные.</param>
+        public override void ToXml(XElement node) {
+            if(node == null) {
+                throw new ArgumentNullException("node");
+            }
+            if(this.Name == null) {
+                throw new InvalidOperationException("Не определено поле 'Name' объекта '" + this.GetType().Name + "'.");
+            }
+            node.Add(new XAttribute(XmlElementsSchemaModel.Attributes.Name, this.Name));
+            node.Add(new XAttribute(XmlElementsSchemaModel.Attributes.IsQuotedName, this.IsQuotedName));
+            node.Add(new XAttribute(XmlElementsSchemaModel.Attributes.Type, CodeGeneratorHelpers.EnumToString(this.Type)));
+        }
+
+        /// <summary>
+        /// Считывает данные объекта из XML.
+        /// </summary>
+        /// <param name="node">Корневой XML узел, содержащий данные.</param>
+        public static SchemaMapperAvailableFieldStoragePostgreSql FromXml(XElement node) {
+            if(node == null) {
+                throw new ArgumentNullException("node");
+            }
+
+            var result = new SchemaMapperAvailableFieldStoragePostgreSql();
+            result.Name = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name).Value;
+            result.Type = XmlReadHelpers.ReadEnum<LocalNpgsqlDbType>(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type));
+            if(XmlReadHelpers.TryReadAttribute(node, XmlElementsSchemaModel.Attributes.IsQuotedName, out XAttribute isQuotedNameAttribute)) {
+                result.IsQuotedName = XmlReadHelpers.ReadBool(isQuotedNameAttribute);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Выполняет копирование объекта.
+        /// </summary>
+        protected override BaseSchemaMapperAvailableFieldStorage DoClone() {
+            return new SchemaMapperAvailableFieldStoragePostgreSql(this);
+        }
+    }
+}
