@@ -47,5 +47,56 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             // generation fail.
             throw new InvalidOperationException($"Хранилище '{schemaMappers.Storage}' не поддерживается.");
         }
+
+        /// <summary>
+        /// Пишет начало класса маппера, который регистрирует реестр мапперов: поля и конструкторы в тех
+        /// формах, в которых их вызывает реестр. Класс остаётся открытым: его закрывает вызывающий.
+        /// </summary>
+        /// <param name="mct">Текст кода.</param>
+        /// <param name="schemaMapper">Схема маппера.</param>
+        /// <param name="storagePrefix">Префикс типов хранилища (PostgreSql или SqlServer).</param>
+        /// <param name="tableNameLiteral">Литерал имени таблицы схемы.</param>
+        internal static void BeginMapperImplement(MapperCodeText mct, SchemaMapper schemaMapper, string storagePrefix, string tableNameLiteral)
+        {
+            var typeName = CodeGeneratorHelpers.GetMapperImplementTypeName(schemaMapper.Name);
+            var selectFilterFactoryTypeName = "I" + storagePrefix + "MapperSelectFilterFactory";
+
+            mct.SummarySimple("Реализация маппера." + Environment.NewLine + schemaMapper.Description)
+                .Line("[SuppressMessage(\"ReSharper\", \"PartialTypeWithSinglePart\")]")
+                .Line("public partial class " + typeName + " : Base" + storagePrefix + "Mapper<" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + ">, " + CodeGeneratorHelpers.GetMapperIntefaceTypeName(schemaMapper.Name))
+                .BeginScope()
+                .Line("private readonly IMappersExceptionPolicy m_exceptionPolicy;")
+                .Line("private readonly " + selectFilterFactoryTypeName + " m_selectFilterFactory;");
+            if (schemaMapper.IsOverrideTableName)
+            {
+                mct.Line("private readonly string m_tableName;")
+                    .Line("private readonly string? m_sequenceName;");
+            }
+
+            mct.Line()
+                .Line("public " + typeName + "(IMappersExceptionPolicy exceptionPolicy, " + selectFilterFactoryTypeName + " selectFilterFactory)")
+                .BeginScope()
+                .Line("m_exceptionPolicy = exceptionPolicy ?? throw new ArgumentNullException(nameof(exceptionPolicy));")
+                .Line("m_selectFilterFactory = selectFilterFactory ?? throw new ArgumentNullException(nameof(selectFilterFactory));");
+            if (schemaMapper.IsOverrideTableName)
+            {
+                mct.Line("m_tableName = " + tableNameLiteral + ";");
+            }
+
+            mct.EndScope()
+                .Line();
+
+            // The registry passes null for both overrides, which keeps the schema's names.
+            if (schemaMapper.IsOverrideTableName)
+            {
+                mct.Line("public " + typeName + "(IMappersExceptionPolicy exceptionPolicy, " + selectFilterFactoryTypeName + " selectFilterFactory, string? tableName, string? sequenceName)")
+                    .Line("    : this(exceptionPolicy, selectFilterFactory)")
+                    .BeginScope()
+                    .Line("m_tableName = tableName ?? m_tableName;")
+                    .Line("m_sequenceName = sequenceName;")
+                    .EndScope()
+                    .Line();
+            }
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Acme.Wattle.CodeGeneration.Generators.Schem;
 
@@ -175,7 +177,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(field.Description) + ";");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Id = new Guid(\"" + field.Query.Id + "\");");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.GetLiteral(field.Query.Order) + ";");
-                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(field.Query.Order) + ";");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(field.Query.Where) + ";");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.GetStringLiteral(fieldNamesPoint.ColumnName) + ";");
 
                         if (field.Query.Storage != null)
@@ -233,7 +235,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapper.Description) + ";");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Id = new Guid(\"" + schemaMapper.IdentityField.Query.Id + "\");");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Order) + ";");
-                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Order) + ";");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Where) + ";");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.GetStringLiteral(identityFieldNamesPoint.ColumnName) + ";");
 
                     if (schemaMapper.IdentityField.Query.Storage != null)
@@ -370,6 +372,158 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             m_text.AppendLine("    }");
 
             m_text.AppendLine("");
+        }
+
+        /// <summary>
+        /// Метка таблицы в тексте SQL, который строят методы записи; она заменяется на имя таблицы
+        /// внутри литерала.
+        /// </summary>
+        private const string PlaceHolder = "%TableName%";
+
+        /// <summary>
+        /// Сгенерировать реализацию маппера: класс, который создаёт реестр, его чтение записи и методы
+        /// получения, проверки существования и перечисления, объявленные в интерфейсе маппера.
+        /// </summary>
+        /// <param name="text">Текст кода.</param>
+        /// <param name="schemaMapper">Схема маппера.</param>
+        private void GenerateMapperImplement(StringBuilder text, SchemaMapper schemaMapper)
+        {
+            var storage = (SchemaMapperStoragePostgreSql)schemaMapper.Storage;
+            var tableName = SchemaMapperBuilder.BuildDbTableName(schemaMapper.Name, storage.Name);
+            // Inside the generated verbatim SQL literal the table is the schema's name, or, for a
+            // mapper that overrides it, the m_tableName field spliced into the literal.
+            var codeTextTableNameAsInnerText = schemaMapper.IsOverrideTableName
+                ? "\" + m_tableName + @\""
+                : CodeGeneratorHelpers.GetPostgreSqlTableName(tableName, storage.IsQuotedName);
+
+            var mct = new MapperCodeText(text, "    ");
+            MappersImplementsCodeGenerator.BeginMapperImplement(mct, schemaMapper, "PostgreSql",
+                CodeGeneratorHelpers.GetPostgreSqlTableName(tableName, storage.IsQuotedName, true));
+
+            var pointIdentity = new FieldNamesPoint(schemaMapper.IdentityField);
+            var fieldStorageIdentity = (SchemaMapperIdentityFieldStoragePostgreSql)schemaMapper.IdentityField.Storage;
+            var pointRevision = schemaMapper.RevisionField != null ? new FieldNamesPoint(schemaMapper.RevisionField) : null;
+            var pointAvailable = schemaMapper.AvailableField != null ? new FieldNamesPoint(schemaMapper.AvailableField) : null;
+            var fieldStorageAvailable = (SchemaMapperAvailableFieldStoragePostgreSql)schemaMapper.AvailableField?.Storage;
+
+            WriteRead(mct, schemaMapper, pointIdentity, fieldStorageIdentity, pointRevision);
+
+            // The methods, their names, parameters and descriptions follow
+            // MappersInterfacesCodeGenerator.GenerateMapperInterface.
+            var identityParameters = new (string, string, string, SchemaMapperField, bool)[] { ("long", "id", "Идентити записи.", null, false) };
+            var alternateKeys = MappersInterfacesCodeGenerator.GetAlternateKeys(schemaMapper).Values
+                .Select(pair => (pair.Item1, GetMethodParameters(pair.Item2, ak => ak.IgnoreDbSize))).ToList();
+            var collections = MappersInterfacesCodeGenerator.GetCollections(schemaMapper).Values
+                .Select(pair => (pair.Item1, GetMethodParameters(pair.Item2, c => c.IgnoreDbSize))).ToList();
+
+            WriteExists(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, "id",
+                "Exists", "Проверка существования записи с указаным идентити.", identityParameters);
+            foreach (var (alternateKey, parameters) in alternateKeys)
+            {
+                WriteExists(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, null, fieldStorageIdentity, null,
+                    "ExistsBy" + alternateKey.Name, "Проверка существования записи по альтернативному ключу '" + alternateKey.Description + "'.", parameters);
+            }
+
+            WriteExistsAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, "id",
+                "ExistsAsync", "Exists", "Проверка существования записи с указаным идентити.", identityParameters);
+            foreach (var (alternateKey, parameters) in alternateKeys)
+            {
+                WriteExistsAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, null, fieldStorageIdentity, null,
+                    "ExistsBy" + alternateKey.Name + "Async", "ExistsBy" + alternateKey.Name, "Проверка существования записи по альтернативному ключу '" + alternateKey.Description + "'.", parameters);
+            }
+
+            WriteGet(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision, "id",
+                "Get", "Получить запись с указаным идентити.", identityParameters);
+            foreach (var (alternateKey, parameters) in alternateKeys)
+            {
+                WriteGet(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision, null,
+                    "GetBy" + alternateKey.Name, "Получить запись записи по альтернативному ключу '" + alternateKey.Description + "'.", parameters);
+            }
+
+            WriteGetAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision, "id",
+                "GetAsync", "Get", "Получить запись с указаным идентити.", identityParameters);
+            foreach (var (alternateKey, parameters) in alternateKeys)
+            {
+                WriteGetAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision, null,
+                    "GetBy" + alternateKey.Name + "Async", "GetBy" + alternateKey.Name, "Получить запись по альтернативному ключу '" + alternateKey.Description + "'.", parameters);
+            }
+
+            foreach (var (collection, parameters) in collections)
+            {
+                WriteGetEnumerator(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                    "GetEnumeratorAs" + collection.Name, "Получить итератор всех записей коллекции '" + collection.Description + "'.", parameters);
+                WriteGetEnumeratorAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                    "GetEnumeratorAs" + collection.Name + "Async", "GetEnumeratorAs" + collection.Name, "Получить итератор всех записей коллекции '" + collection.Description + "'.", parameters);
+            }
+
+            mct.EndScope()
+                .Line();
+        }
+
+        /// <summary>
+        /// Параметры метода по упорядоченным полям ключа или коллекции, с именами аргументов как в интерфейсе.
+        /// </summary>
+        private static (string, string, string, SchemaMapperField, bool)[] GetMethodParameters<TFieldItem>(
+            List<(TFieldItem, SchemaMapperField)> fields, Func<TFieldItem, bool> getIgnoreDbSize)
+        {
+            return fields
+                .Select(f => (CodeGeneratorHelpers.GetTypeName(f.Item2.Type, f.Item2.IsNullableType), "arg" + CodeGeneratorHelpers.AsPublicFieldName(f.Item2.Name), f.Item2.Description, f.Item2, getIgnoreDbSize(f.Item1)))
+                .ToArray();
+        }
+
+        /// <summary>
+        /// Пишет GetColumnIndexes и Read, которые вызывает код методов записи: по одному индексу колонки
+        /// для идентити, ревизии (если есть) и каждого поля, в порядке списка SELECT.
+        /// </summary>
+        private static void WriteRead(MapperCodeText mct, SchemaMapper schemaMapper,
+            FieldNamesPoint pointIdentity, SchemaMapperIdentityFieldStoragePostgreSql fieldStorageIdentity, FieldNamesPoint pointRevision)
+        {
+            var columns = new List<(FieldNamesPoint Point, string ColumnName, string ValueCode)>
+            {
+                (pointIdentity, SchemaMapperBuilder.BuildDbColumnName(schemaMapper.IdentityField.Name, fieldStorageIdentity.Name),
+                    CodeGeneratorHelpers.GetValueFromNpgsqlDataReader("reader", fieldStorageIdentity.Type, pointIdentity.IndexReaderName, typeof(long)))
+            };
+            if (pointRevision != null)
+            {
+                var storageRevision = (SchemaMapperRevisionFieldStoragePostgreSql)schemaMapper.RevisionField.Storage;
+                columns.Add((pointRevision, SchemaMapperBuilder.BuildDbColumnName(schemaMapper.RevisionField.Name, storageRevision.Name),
+                    CodeGeneratorHelpers.GetValueFromNpgsqlDataReader("reader", LocalNpgsqlDbType.Bigint, pointRevision.IndexReaderName, typeof(long))));
+            }
+
+            foreach (var field in schemaMapper.Fields)
+            {
+                var point = new FieldNamesPoint(field);
+                var storageField = (SchemaMapperFieldStoragePostgreSql)field.Storage;
+                var valueCode = CodeGeneratorHelpers.GetValueFromNpgsqlDataReader("reader", storageField.Type, point.IndexReaderName, field.Type);
+                // A DB NULL in a nullable column is read as null.
+                if (storageField.IsNull)
+                {
+                    valueCode = "reader.IsDBNull(" + point.IndexReaderName + ") ? null : " + valueCode;
+                }
+
+                columns.Add((point, SchemaMapperBuilder.BuildDbColumnName(field.Name, storageField.Name), valueCode));
+            }
+
+            mct.Line("private static void GetColumnIndexes(")
+                .MethodParameters(new[] { "NpgsqlDataReader reader" }.Concat(columns.Select(c => "out int " + c.Point.IndexReaderName)).ToArray())
+                .BeginMethod();
+            foreach (var column in columns)
+            {
+                mct.Line(column.Point.IndexReaderName + " = reader.GetOrdinal(" + CodeGeneratorHelpers.AsLiteral(column.ColumnName) + ");");
+            }
+            mct.EndMethod();
+
+            var dtoTypeName = CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name);
+            mct.Line("private static " + dtoTypeName + " Read(")
+                .MethodParameters(new[] { "NpgsqlDataReader reader" }.Concat(columns.Select(c => "int " + c.Point.IndexReaderName)).ToArray())
+                .BeginMethod()
+                .Line("var result = new " + dtoTypeName + "();");
+            foreach (var column in columns)
+            {
+                mct.Line("result." + column.Point.PublicFieldName + " = " + column.ValueCode + ";");
+            }
+            mct.Line("return (result);")
+                .EndMethod();
         }
 
         /// <summary>

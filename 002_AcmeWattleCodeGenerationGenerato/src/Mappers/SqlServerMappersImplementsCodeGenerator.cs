@@ -193,7 +193,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.AsLiteral(schemaMapperField.Description) + ";");
                     m_text.AppendLine($"                    schemaObjectFieldQuey.Id = new Guid(\"{schemaMapperField.Query.Id}\");");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.AsLiteral(schemaMapperField.Query.Order) + ";");
-                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaMapperField.Query.Order) + ";");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaMapperField.Query.Where) + ";");
 
                     // The cast assumes every field that carries query metadata has SQL Server
                     // storage; any other storage type throws InvalidCastException here and aborts
@@ -264,7 +264,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.Description) + ";");
                     m_text.AppendLine($"                    schemaObjectFieldQuey.Id = new Guid(\"{schemaMapper.IdentityField.Query.Id}\");");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.IdentityField.Query.Order) + ";");
-                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.IdentityField.Query.Order) + ";");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.IdentityField.Query.Where) + ";");
 
                     // The null-forgiving operator assumes an identity field that has query
                     // metadata always has storage; a null here fails at the Name line below.
@@ -414,5 +414,25 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
         }
 
         #endregion реестр мапперов
+
+        #region реализации мапперов
+
+        /// <summary>
+        /// Emits the mapper class that the registry creates: its fields and the constructor forms
+        /// the registry calls. The methods of the interface are left to other parts of the partial
+        /// class.
+        /// </summary>
+        private void GenerateMapperImplement(SchemaMapper schemaMapper)
+        {
+            var storage = (SchemaMapperStorageSqlServer)schemaMapper.Storage;
+            var mct = new MapperCodeText(m_text, "    ");
+
+            MappersImplementsCodeGenerator.BeginMapperImplement(mct, schemaMapper, "SqlServer",
+                CodeGeneratorHelpers.GetDbTableName(SchemaMapperBuilder.BuildDbTableName(schemaMapper.Name, storage.Name), true));
+            mct.EndScope()
+                .Line();
+        }
+
+        #endregion реализации мапперов
     }
 }

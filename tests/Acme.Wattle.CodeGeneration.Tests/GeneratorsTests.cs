@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Acme.Wattle.CodeGeneration.Example;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Xunit;
+
+namespace Acme.Wattle.CodeGeneration.Tests;
+
+/// <summary>
+/// Runs the four generators once over Data/DbMappers.Schema.xml (a PostgreSQL and a SQL Server group) through the example's host.
+/// </summary>
+public sealed class GeneratedSources
+{
+    public static readonly string SchemaPath = Path.Combine(AppContext.BaseDirectory, "Data", "DbMappers.Schema.xml");
+
+    public GeneratedSources()
+    {
+        Texts = Run(SchemaPath);
+    }
+
+    public IReadOnlyDictionary<string, string> Texts { get; }
+
+    public static IReadOnlyDictionary<string, string> Run(string schemaPath)
+    {
+        var result = Program.Run(schemaPath);
+        Assert.Empty(result.Diagnostics);
+        return result.Results.SelectMany(r => r.GeneratedSources).ToDictionary(s => s.HintName, s => s.SourceText.ToString());
+    }
+
+    public string Parsed(string hintName)
+    {
+        var text = Texts[hintName];
+        var errors = CSharpSyntaxTree.ParseText(text, new CSharpParseOptions(LanguageVersion.Latest)).GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error);
+        Assert.Empty(errors);
+        return text;
+    }
+}
+
+public class GeneratorsTests(GeneratedSources sources) : IClassFixture<GeneratedSources>
+{
+    [Fact]
+    public void EveryGeneratorWritesItsFilesUnderTheirHintNames()
+    {
+        Assert.Equal(
+            new[]
+            {
+                "DbMappers.Common.Generated.cs", "DbMappers.Implements.PostgreSql.Generated.cs", "DbMappers.Implements.SqlServer.Generated.cs",
+                "DbMappers.Interfaces.Generated.cs", "DbMappers.Tests.PostgreSql.Generated.cs", "DbMappers.Tests.SqlServer.Generated.cs",
+            },
+            sources.Texts.Keys.Order());
+    }
+
+    [Fact]
+    public void CommonGeneratorWritesQueryFieldsWithWhereFromTheSchema()
+    {
+        var text = sources.Parsed("DbMappers.Common.Generated.cs");
+
+        Assert.Contains("public static QueryBuilder QueryForOrder()", text);
+        Assert.Contains("schemaObjectFieldQuey.Order = false;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = true;", text);
+    }
+
+    [Fact]
+    public void InterfacesGeneratorWritesMapperInterfacesAndDtos()
+    {
+        var text = sources.Parsed("DbMappers.Interfaces.Generated.cs");
+
+        Assert.Contains("public partial interface IMapperOrder : IMapper, IAbstractMapper, IPartitionsMapper", text);
+        Assert.Contains("public sealed partial class AuditEntryDtoActual : IMapperDto", text);
+    }
+
+    [Fact]
+    public void PostgreSqlImplementationsHoldMapperClassesAndTheirMethods()
+    {
+        var text = sources.Parsed("DbMappers.Implements.PostgreSql.Generated.cs");
+
+        Assert.Contains("AddMapper(new MapperOrder(exceptionPolicy, m_selectFilterFactory));", text);
+        Assert.Contains("public partial class MapperOrder : BasePostgreSqlMapper<OrderDtoActual>, IMapperOrder", text);
+        Assert.Contains("public MapperAuditEntry(IMappersExceptionPolicy exceptionPolicy, IPostgreSqlMapperSelectFilterFactory selectFilterFactory, string? tableName, string? sequenceName)", text);
+        Assert.Contains("result.Comment = reader.IsDBNull(indexComment) ? null : reader.GetString(indexComment);", text);
+        foreach (var method in new[] { "bool Exists(", "bool ExistsByNumber(", "OrderDtoActual? Get(", "OrderDtoActual? GetByNumber(", "IEnumerable<OrderDtoActual> GetEnumeratorAsCustomer(", "async IAsyncEnumerable<OrderDtoActual> GetEnumeratorAsCustomerAsync(" })
+        {
+            Assert.Contains("public virtual " + method, text);
+        }
+
+        Assert.Contains("command.CommandText = @\"SELECT 1 FROM \"\"orders\"\" WHERE (Id = @Id) LIMIT 1\";", text);
+        Assert.Contains("command.CommandText = @\"SELECT 1 FROM \" + m_tableName + @\" WHERE (Id = @Id) LIMIT 1\";", text);
+        Assert.Contains("schemaObjectFieldQuey.Order = false;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = true;", text);
+    }
+
+    [Fact]
+    public void SqlServerImplementationsHoldTheRegistryAndMapperClasses()
+    {
+        var text = sources.Parsed("DbMappers.Implements.SqlServer.Generated.cs");
+
+        Assert.Contains("AddMapper(new MapperProduct(exceptionPolicy, m_selectFilterFactory, null, null));", text);
+        Assert.Contains("public partial class MapperCustomer : BaseSqlServerMapper<CustomerDtoActual>, IMapperCustomer", text);
+        Assert.Contains("m_tableName = @\"[product]\";", text);
+    }
+
+    [Fact]
+    public void PostgreSqlTestsHoldAFixtureForEachMapper()
+    {
+        var text = sources.Parsed("DbMappers.Tests.PostgreSql.Generated.cs");
+
+        Assert.Contains("public partial class AutoTestsMapperOrder : BaseAutoTestsMapper", text);
+        Assert.Contains("public partial class AutoTestsMapperAuditEntry : BaseAutoTestsMapper", text);
+    }
+}
+
+public class SchemaFileErrorsTests
+{
+    [Theory]
+    [InlineData("<Model Version=\"1.0.0.0\"", "System.Xml.XmlException")]
+    [InlineData("<Model Version=\"2.0.0.0\" Description=\"\"><Mappers /></Model>", "Версия '2.0.0.0' не поддерживаеться.")]
+    public void UnreadableSchemaGivesTheErrorTextInsteadOfAnException(string schemaText, string expected)
+    {
+        var directory = Directory.CreateTempSubdirectory().FullName;
+        var schemaPath = Path.Combine(directory, "DbMappers.Schema.xml");
+        File.WriteAllText(schemaPath, schemaText);
+
+        var texts = GeneratedSources.Run(schemaPath);
+
+        Assert.Equal(4, texts.Count);
+        Assert.All(texts.Values, text => Assert.StartsWith("Ошибка чтения модели " + schemaPath, text));
+        Assert.All(texts.Values, text => Assert.Contains(expected, text));
+    }
+}
