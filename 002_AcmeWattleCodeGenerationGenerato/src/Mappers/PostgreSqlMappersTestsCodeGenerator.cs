@@ -181,78 +181,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             m_text.AppendLine("    }");
             m_text.AppendLine();
 
-            m_text.AppendLine("    [TestFixture]");
-            m_text.AppendLine("    // ReSharper disable once PartialTypeWithSinglePart");
-            m_text.AppendLine("    public abstract partial class BaseAutoTestsMapper");
-            m_text.AppendLine("    {");
-
-            m_text.AppendLine("        // ReSharper disable once UnusedMember.Global");
-            // Each thread gets its own Random, seeded from a new Guid's hash. Parallel tests then
-            // neither share one instance nor start from equal seeds.
-            m_text.AppendLine("        public static readonly ThreadLocal<Random> Random = new ThreadLocal<Random>(() => new Random(Guid.NewGuid().GetHashCode()));");
-            m_text.AppendLine();
-            m_text.AppendLine("        protected IMappers m_mappers;");
-            m_text.AppendLine("        protected string m_dbConnectionString;");
-            m_text.AppendLine("        protected IMappersExceptionPolicy m_mappersExceptionPolicy;");
-            m_text.AppendLine("        protected ITimeService m_timeService;");
-            m_text.AppendLine("        protected object m_context;");
-            m_text.AppendLine("        protected object m_contextMappers;");
-            m_text.AppendLine();
-            m_text.AppendLine("        [SetUp]");
-            m_text.AppendLine("        public void Base_SetUp()");
-            m_text.AppendLine("        {");
-            m_text.AppendLine("            DoBase_BeginSetUp();");
-            // Each dependency is built only when it is still null, so DoBase_BeginSetUp can supply
-            // its own. Time service and exception policy come before the mappers that take them,
-            // and the context comes last because it needs the mappers.
-            m_text.AppendLine("            if (m_timeService == null)");
-            m_text.AppendLine("            {");
-            m_text.AppendLine("                m_timeService = new TimeService();");
-            m_text.AppendLine("            }");
-            m_text.AppendLine("            if (m_mappersExceptionPolicy == null)");
-            m_text.AppendLine("            {");
-            m_text.AppendLine("                m_mappersExceptionPolicy = new MappersExceptionPolicy();");
-            m_text.AppendLine("            }");
-            m_text.AppendLine("            if (m_mappers == null)");
-            m_text.AppendLine("            {");
-            m_text.AppendLine("                m_mappers = new __Mappers(m_mappersExceptionPolicy, m_dbConnectionString, m_timeService, WellknownInfrastructureMonitors.Mappers, WellknownInfrastructureMonitors.GetDisplayName(WellknownInfrastructureMonitors.Mappers), WellknownInfrastructureMonitors.GetDisplayName(WellknownInfrastructureMonitors.Mappers), context: m_contextMappers);");
-            m_text.AppendLine("            }");
-            // Initialisation runs on every setup, also for mappers that DoBase_BeginSetUp
-            // injected.
-            m_text.AppendLine("            (m_mappers as IMappersInitializer)?.Initialize();");
-            m_text.AppendLine("            if (m_context == null)");
-            m_text.AppendLine("            {");
-            m_text.AppendLine("                m_context = new AutoTestsMappersContext(m_mappers);");
-            m_text.AppendLine("            }");
-            m_text.AppendLine("            DoBase_EndSetUp();");
-            m_text.AppendLine("        }");
-            m_text.AppendLine();
-            m_text.AppendLine("        [TearDown]");
-            m_text.AppendLine("        public void Base_TearDown()");
-            m_text.AppendLine("        {");
-            m_text.AppendLine("            DoBase_TearDown();");
-            // Teardown releases objects in the reverse order of setup and nulls each one, so the
-            // next setup builds them anew.
-            m_text.AppendLine("            (m_context as IDisposable).SilentDispose();");
-            m_text.AppendLine("            m_context = null;");
-            m_text.AppendLine("            m_mappers.SilentDispose();");
-            m_text.AppendLine("            m_mappers = null;");
-            m_text.AppendLine("            m_mappersExceptionPolicy.SilentDispose();");
-            m_text.AppendLine("            m_mappersExceptionPolicy = null;");
-            m_text.AppendLine("            m_timeService.SilentDispose();");
-            m_text.AppendLine("            m_timeService = null;");
-            m_text.AppendLine("        }");
-            m_text.AppendLine();
-            m_text.AppendLine("        // ReSharper disable once PartialMethodWithSinglePart");
-            m_text.AppendLine("        partial void DoBase_BeginSetUp();");
-            m_text.AppendLine();
-            m_text.AppendLine("        // ReSharper disable once PartialMethodWithSinglePart");
-            m_text.AppendLine("        partial void DoBase_EndSetUp();");
-            m_text.AppendLine();
-            m_text.AppendLine("        // ReSharper disable once PartialMethodWithSinglePart");
-            m_text.AppendLine("        partial void DoBase_TearDown();");
-            m_text.AppendLine("    }");
-            m_text.AppendLine();
+            MappersTestsCodeText.AppendBaseAutoTestsMapper(m_text, true);
 
             foreach (var schemaMapper in schemaMappers.Mappers)
             {
