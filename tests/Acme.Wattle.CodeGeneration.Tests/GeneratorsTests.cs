@@ -98,6 +98,7 @@ public class GeneratorsTests(GeneratedSources sources) : IClassFixture<Generated
         Assert.Contains("AddMapper(new MapperProduct(exceptionPolicy, m_selectFilterFactory, null, null));", text);
         Assert.Contains("public partial class MapperCustomer : BaseSqlServerMapper<CustomerDtoActual>, IMapperCustomer", text);
         Assert.Contains("m_tableName = @\"[product]\";", text);
+        Assert.Contains("schemaObjectFieldQuey.Order = true;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = false;", text);
     }
 
     [Fact]
@@ -107,6 +108,25 @@ public class GeneratorsTests(GeneratedSources sources) : IClassFixture<Generated
 
         Assert.Contains("public partial class AutoTestsMapperOrder : BaseAutoTestsMapper", text);
         Assert.Contains("public partial class AutoTestsMapperAuditEntry : BaseAutoTestsMapper", text);
+    }
+
+    [Fact]
+    public void SqlServerTestsCheckEveryColumnOfEachMapper()
+    {
+        var text = sources.Parsed("DbMappers.Tests.SqlServer.Generated.cs");
+
+        Assert.Contains("command.Parameters.Add(new SqlParameter(@\"@tableName\", SqlDbType.NVarChar, 128) { Value = m_tableName });", text);
+        var customer = text[text.IndexOf("class AutoTestsMapperCustomer : BaseAutoTestsMapper")..text.IndexOf("class AutoTestsMapperProduct : BaseAutoTestsMapper")];
+        Assert.Contains("m_tableName = \"Customers\";", customer);
+        foreach (var column in new[] { "name", "CustomerId", "IsAvailable", "RowVersion" })
+        {
+            Assert.Contains("var columnInfo = columns[@\"" + column + "\"];" + Environment.NewLine + "                columns.Remove(@\"" + column + "\");" + Environment.NewLine + "                Assert.IsFalse(columnInfo.IsNullable, columnsText);", customer);
+        }
+
+        Assert.Contains("Assert.AreEqual(100, columnInfo.MaxLength, columnsText);", customer);
+        var product = text[text.IndexOf("class AutoTestsMapperProduct : BaseAutoTestsMapper")..];
+        Assert.Contains("var columnInfo = columns[@\"title\"];" + Environment.NewLine + "                columns.Remove(@\"title\");" + Environment.NewLine + "                Assert.IsTrue(columnInfo.IsNullable, columnsText);", product);
+        Assert.Contains("Assert.AreEqual(250, columnInfo.MaxLength, columnsText);", product);
     }
 }
 
