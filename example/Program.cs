@@ -2,7 +2,6 @@
 // Roslyn's CSharpGeneratorDriver over a DbMappers.Schema.xml and writes every generated source
 // into a folder. Without a schema path it first writes one from the attributed SampleSchema class.
 using System;
-using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using System.Threading;
