@@ -37,6 +37,11 @@ public sealed class GeneratedSources
         Assert.Empty(errors);
         return text;
     }
+
+    public static string QueryField(string id, bool order, bool where) =>
+        $"schemaObjectFieldQuey.Id = new Guid(\"{id}\");" + Environment.NewLine
+        + $"                    schemaObjectFieldQuey.Order = {(order ? "true" : "false")};" + Environment.NewLine
+        + $"                    schemaObjectFieldQuey.Where = {(where ? "true" : "false")};";
 }
 
 public class GeneratorsTests(GeneratedSources sources) : IClassFixture<GeneratedSources>
@@ -59,7 +64,8 @@ public class GeneratorsTests(GeneratedSources sources) : IClassFixture<Generated
         var text = sources.Parsed("DbMappers.Common.Generated.cs");
 
         Assert.Contains("public static QueryBuilder QueryForOrder()", text);
-        Assert.Contains("schemaObjectFieldQuey.Order = false;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = true;", text);
+        Assert.Contains(GeneratedSources.QueryField("1b7e8f90-2c3d-4e5f-8a9b-0c1d2e3f4a52", false, true), text);
+        Assert.Contains(GeneratedSources.QueryField("3d9a0b12-4e5f-4071-8c1d-2e3f4a5b6c74", true, false), text);
     }
 
     [Fact]
@@ -87,7 +93,8 @@ public class GeneratorsTests(GeneratedSources sources) : IClassFixture<Generated
 
         Assert.Contains("command.CommandText = @\"SELECT 1 FROM \"\"orders\"\" WHERE (Id = @Id) LIMIT 1\";", text);
         Assert.Contains("command.CommandText = @\"SELECT 1 FROM \" + m_tableName + @\" WHERE (Id = @Id) LIMIT 1\";", text);
-        Assert.Contains("schemaObjectFieldQuey.Order = false;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = true;", text);
+        Assert.Contains(GeneratedSources.QueryField("1b7e8f90-2c3d-4e5f-8a9b-0c1d2e3f4a52", false, true), text);
+        Assert.Contains(GeneratedSources.QueryField("3d9a0b12-4e5f-4071-8c1d-2e3f4a5b6c74", true, false), text);
     }
 
     [Fact]
@@ -98,7 +105,8 @@ public class GeneratorsTests(GeneratedSources sources) : IClassFixture<Generated
         Assert.Contains("AddMapper(new MapperProduct(exceptionPolicy, m_selectFilterFactory, null, null));", text);
         Assert.Contains("public partial class MapperCustomer : BaseSqlServerMapper<CustomerDtoActual>, IMapperCustomer", text);
         Assert.Contains("m_tableName = @\"[product]\";", text);
-        Assert.Contains("schemaObjectFieldQuey.Order = true;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = false;", text);
+        Assert.Contains(GeneratedSources.QueryField("5f1c2d34-6071-4293-8e3f-4a5b6c7d8e96", true, false), text);
+        Assert.Contains(GeneratedSources.QueryField("6a2d3e45-7182-43a4-9f4a-5b6c7d8e9fa7", false, true), text);
     }
 
     [Fact]
@@ -108,6 +116,8 @@ public class GeneratorsTests(GeneratedSources sources) : IClassFixture<Generated
 
         Assert.Contains("public partial class AutoTestsMapperOrder : BaseAutoTestsMapper", text);
         Assert.Contains("public partial class AutoTestsMapperAuditEntry : BaseAutoTestsMapper", text);
+        Assert.Contains("dataNew = m_mapper.New(session, template);", text);
+        Assert.Contains("var data = m_mapper.Get(mappersSession, dataNew.Id);", text);
     }
 
     [Fact]

@@ -55,13 +55,13 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     {
                         // The hint name is the same as the one used for success. If the generator
                         // already added that source before failing, AddSource throws again, and
-                        // the outer catch then handles it.
+                        // the outer catch then writes the error under its own hint name.
                         context.AddSource(m_fileName, $"Ошибка создания кода {Environment.NewLine}{exception}");
                     }
                 }
                 catch (Exception exception)
                 {
-                    context.AddSource(m_fileName, $"Ошибка{Environment.NewLine}{exception}");
+                    context.AddSource("Error." + m_fileName, $"Ошибка{Environment.NewLine}{exception}");
                 }
             });
         }

@@ -611,7 +611,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             m_text.AppendLine("            // ReSharper disable once ConvertToUsingDeclaration");
             m_text.AppendLine("            using (var mappersSession = m_mappers.OpenSession())");
             m_text.AppendLine("            {");
-            m_text.AppendLine("                var data = m_mapper.Get(mappersSession, template.Id);");
+            m_text.AppendLine("                var data = m_mapper.Get(mappersSession, dataNew.Id);");
             m_text.AppendLine("                AssertAreEqual(template, data, m_context);");
             m_text.AppendLine("                AssertAreEqual(dataNew, data, m_context);");
             m_text.AppendLine("            }");
