@@ -113,22 +113,20 @@ namespace Acme.Wattle.CodeGeneration.Generators
 
             // The out type is the CLR type the chosen reader call returns. The cast below depends
             // on comparing it with the type the caller wants.
-            var result = $"{readerCode}.{DoGetValueFromNpgsqlDataReader(type, indexCode, valueType, out var prefixedType)}";
+            var result = $"{readerCode}.{DoGetValueFromNpgsqlDataReader(type, indexCode, valueType, out var readerReturnType)}";
 
             // An exact match needs no cast, so the emitted expression stays a plain reader call.
-            if (valueType == prefixedType)
+            if (valueType == readerReturnType)
             {
                 return result;
             }
 
-            var isValueNullableType = IsNullableType(valueType);
-
-            if (isValueNullableType)
+            if (IsNullableType(valueType))
             {
                 // A nullable target whose underlying type matches gets no cast either, because the
                 // implicit conversion from T to T? covers it. For example, Bigint read into long?
                 // stays GetInt64(i).
-                if (Nullable.GetUnderlyingType(valueType) == prefixedType)
+                if (Nullable.GetUnderlyingType(valueType) == readerReturnType)
                 {
                     return result;
                 }
@@ -137,8 +135,7 @@ namespace Acme.Wattle.CodeGeneration.Generators
             // Otherwise the call is wrapped in an explicit cast to the wanted type. For example,
             // Numeric read into double gives (double)(reader.GetDecimal(i)). Whether that cast
             // compiles is left to the generated code.
-            result = $"({GetTypeName(valueType, null)})({result})";
-            return result;
+            return $"({GetTypeName(valueType, null)})({result})";
         }
 
         public static string GetValueFromSqlDataReader(
@@ -159,25 +156,22 @@ namespace Acme.Wattle.CodeGeneration.Generators
 
             // Same cast rules as the Npgsql variant. The only difference is the SqlDbType-to-call
             // table.
-            var result = $"{readerCode}.{DoGetValueFromSqlDataReader(type, indexCode, valueType, out var prefixedType)}";
+            var result = $"{readerCode}.{DoGetValueFromSqlDataReader(type, indexCode, valueType, out var readerReturnType)}";
 
-            if (valueType == prefixedType)
+            if (valueType == readerReturnType)
             {
                 return result;
             }
 
-            var isValueNullableType = IsNullableType(valueType);
-
-            if (isValueNullableType)
+            if (IsNullableType(valueType))
             {
-                if (Nullable.GetUnderlyingType(valueType) == prefixedType)
+                if (Nullable.GetUnderlyingType(valueType) == readerReturnType)
                 {
                     return result;
                 }
             }
 
-            result = $"({GetTypeName(valueType, null)})({result})";
-            return result;
+            return $"({GetTypeName(valueType, null)})({result})";
         }
 
         static bool IsNullableType(Type valueType)
@@ -1208,8 +1202,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
             }
 
             // Only the first character is upper-cased, so the rest of the name keeps its casing.
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return $"IMapper{name0}";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return $"IMapper{capitalizedName}";
         }
 
         /// <summary>
@@ -1224,8 +1218,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return $"Mapper{name0}";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return $"Mapper{capitalizedName}";
         }
 
         /// <summary>
@@ -1240,8 +1234,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return $"QueryFor{name0}";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return $"QueryFor{capitalizedName}";
         }
 
         /// <summary>
@@ -1256,8 +1250,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return $"AutoTestsMapper{name0}";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return $"AutoTestsMapper{capitalizedName}";
         }
 
         /// <summary>
@@ -1271,7 +1265,7 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            return char.ToUpper(name[0]) + name.Substring(1, name.Length - 1) ?? "";
+            return char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
         }
 
         /// <summary>
@@ -1286,8 +1280,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return $"BulkInsertDataReader{name0}";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return $"BulkInsertDataReader{capitalizedName}";
         }
 
         /// <summary>
@@ -1302,10 +1296,10 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
             // For example, "order" becomes "OrderDtoNew". The Actual, Changed and Deleted variants
             // below differ only in the suffix.
-            return name0 + "DtoNew";
+            return capitalizedName + "DtoNew";
         }
 
         /// <summary>
@@ -1320,8 +1314,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return name0 + "DtoActual";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return capitalizedName + "DtoActual";
         }
 
         /// <summary>
@@ -1336,8 +1330,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return name0 + "DtoChanged";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return capitalizedName + "DtoChanged";
         }
 
         /// <summary>
@@ -1352,8 +1346,8 @@ namespace Acme.Wattle.CodeGeneration.Generators
                 throw new ArgumentNullException(nameof(name));
             }
 
-            var name0 = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
-            return name0 + "DtoDeleted";
+            var capitalizedName = char.ToUpper(name[0]) + name.Substring(1, name.Length - 1);
+            return capitalizedName + "DtoDeleted";
         }
 
         /// <summary>

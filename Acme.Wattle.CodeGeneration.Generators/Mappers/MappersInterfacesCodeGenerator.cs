@@ -198,7 +198,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 m_text.AppendLine("        /// <summary>");
                 m_text.AppendLine("        /// Идентити.");
                 m_text.AppendLine("        /// </summary>");
-                m_text.AppendLine("        public required long " + SchemaModel.FileNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                m_text.AppendLine("        public required long " + SchemaModel.FieldNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                 m_text.AppendLine("");
 
                 // Mappers in Hide mode must declare an availability field, which becomes a
@@ -283,7 +283,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 m_text.AppendLine("        /// Идентити.");
                 m_text.AppendLine("        /// </summary>");
                 m_text.AppendLine("        [DataMember(Order = 1)]");
-                m_text.AppendLine("        public long " + SchemaModel.FileNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                m_text.AppendLine("        public long " + SchemaModel.FieldNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                 m_text.AppendLine("");
 
                 if (mapper.RevisionField != null)
@@ -292,7 +292,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("        /// Номер ревизии данных.");
                     m_text.AppendLine("        /// </summary>");
                     m_text.AppendLine("        [DataMember(Order = 2)]");
-                    m_text.AppendLine("        public long " + SchemaModel.FileNameRevision + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                    m_text.AppendLine("        public long " + SchemaModel.FieldNameRevision + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                     m_text.AppendLine("");
                     // Numbering continues after the revision slot. Without a revision the next
                     // member reuses 2, because nothing occupied it.
@@ -373,7 +373,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("        /// <summary>");
                     m_text.AppendLine("        /// Идентити.");
                     m_text.AppendLine("        /// </summary>");
-                    m_text.AppendLine("        public required long " + SchemaModel.FileNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                    m_text.AppendLine("        public required long " + SchemaModel.FieldNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                     m_text.AppendLine("");
 
                     if (mapper.RevisionField.IsVersion)
@@ -381,7 +381,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         m_text.AppendLine("        /// <summary>");
                         m_text.AppendLine("        /// Номер ревизии данных.");
                         m_text.AppendLine("        /// </summary>");
-                        m_text.AppendLine("        public required long " + SchemaModel.FileNameRevision + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                        m_text.AppendLine("        public required long " + SchemaModel.FieldNameRevision + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                         m_text.AppendLine("");
                     }
 
@@ -465,7 +465,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("        /// <summary>");
                     m_text.AppendLine("        /// Идентити.");
                     m_text.AppendLine("        /// </summary>");
-                    m_text.AppendLine("        public required long " + SchemaModel.FileNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                    m_text.AppendLine("        public required long " + SchemaModel.FieldNameIdentity + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                     m_text.AppendLine("");
 
                     if (mapper.RevisionField?.IsVersion == true)
@@ -473,7 +473,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         m_text.AppendLine("        /// <summary>");
                         m_text.AppendLine("        /// Номер ревизии данных.");
                         m_text.AppendLine("        /// </summary>");
-                        m_text.AppendLine("        public required long " + SchemaModel.FileNameRevision + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
+                        m_text.AppendLine("        public required long " + SchemaModel.FieldNameRevision + " { [MethodImpl(MethodImplOptions.AggressiveInlining)] get; [MethodImpl(MethodImplOptions.AggressiveInlining)] set; }");
                         m_text.AppendLine("");
                     }
 
@@ -738,7 +738,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
 
             var schemaMapperIdentityFieldStoragePostgreSql = schemaMapper.IdentityField.Storage as SchemaMapperIdentityFieldStoragePostgreSql;
 
-            var fieldOfIdentityFound = false;
+            var fieldOfUpdateKeyFound = false;
 
             // This repeats the update-key rules for the interface: at most one field, typed
             // byte[]. The flag decides both the IMapperUpdateKey base and whether Get/GetAsync by
@@ -747,12 +747,12 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             {
                 if (field.UpdateKey)
                 {
-                    if (fieldOfIdentityFound)
+                    if (fieldOfUpdateKeyFound)
                     {
                         throw new InvalidOperationException($"Для маппера '{schemaMapper.Description}' [{schemaMapper.Id}] уже определено поле для хранения данных ключа обновления ('{field.Description}' [{field.Name}]).");
                     }
 
-                    fieldOfIdentityFound = true;
+                    fieldOfUpdateKeyFound = true;
 
                     if (field.Type != typeof(byte[]))
                     {
@@ -765,7 +765,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             // Every mapper interface derives from IMapper and IAbstractMapper. IMapperUpdateKey is
             // added only with an update-key field. IPartitionsMapper is added only for PostgreSQL
             // storage with partitions set to expand the interface.
-            var baseType = "IMapper, IAbstractMapper" + (fieldOfIdentityFound ? ", IMapperUpdateKey" : string.Empty) + (schemaMapperIdentityFieldStoragePostgreSql?.Partitions?.PartitionsExpandInterface == true ? ", IPartitionsMapper" : string.Empty);
+            var baseType = "IMapper, IAbstractMapper" + (fieldOfUpdateKeyFound ? ", IMapperUpdateKey" : string.Empty) + (schemaMapperIdentityFieldStoragePostgreSql?.Partitions?.PartitionsExpandInterface == true ? ", IPartitionsMapper" : string.Empty);
 
             m_text.AppendLine("    public partial interface " + CodeGeneratorHelpers.GetMapperIntefaceTypeName(schemaMapper.Name) + " : " + baseType);
             m_text.AppendLine("    {");
@@ -974,7 +974,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             WriteGet(schemaMapper, "Get", "Получить запись с указаным идентити.", new[]
             {
                 ("long", "id", "Идентити записи."),
-            }, fieldOfIdentityFound);
+            }, fieldOfUpdateKeyFound);
 
             foreach (var pair in alternateKeys)
             {
@@ -995,7 +995,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             WriteGetAsync(schemaMapper, "GetAsync", "Получить запись с указаным идентити.", new[]
             {
                 ("long", "id", "Идентити записи."),
-            }, fieldOfIdentityFound);
+            }, fieldOfUpdateKeyFound);
 
             foreach (var pair in alternateKeys)
             {

@@ -677,8 +677,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             foreach (var field in schemaMapper.Fields)
             {
                 var storageField = (Schem.SchemaMapperFieldStoragePostgreSql)field.Storage;
-                var dbColumnName2 = Schem.SchemaMapperBuilder.BuildDbColumnName(field.Name, storageField.Name);
-                var dbColumnName = dbColumnName2;
+                var schemaColumnName = Schem.SchemaMapperBuilder.BuildDbColumnName(field.Name, storageField.Name);
+                var dbColumnName = schemaColumnName;
 
                 // PostgreSQL folds unquoted identifiers to lower case, so only quoted names keep
                 // their case when looked up. The region label keeps the schema spelling.
@@ -687,13 +687,13 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     dbColumnName = dbColumnName.ToLower();
                 }
 
-                m_text.AppendLine("            #region " + dbColumnName2);
+                m_text.AppendLine("            #region " + schemaColumnName);
                 m_text.AppendLine();
 
                 m_text.AppendLine("            {");
                 // ContainsKey is asserted before indexing, so a missing column fails with its name
                 // and the full column list rather than with a KeyNotFoundException.
-                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + dbColumnName2 + "\" + Environment.NewLine + columnsText);");
+                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + schemaColumnName + "\" + Environment.NewLine + columnsText);");
                 m_text.AppendLine("                var columnInfo = columns[@\"" + dbColumnName + "\"];");
                 // Each matched column is removed, so that whatever is left at the end is a column
                 // the mapper does not know about.
@@ -731,19 +731,19 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             if (schemaMapper.IdentityField != null)
             {
                 var storageField = (Schem.SchemaMapperIdentityFieldStoragePostgreSql)schemaMapper.IdentityField.Storage;
-                var dbColumnName2 = Schem.SchemaMapperBuilder.BuildDbColumnName(schemaMapper.IdentityField.Name, storageField.Name);
-                var dbColumnName = dbColumnName2;
+                var schemaColumnName = Schem.SchemaMapperBuilder.BuildDbColumnName(schemaMapper.IdentityField.Name, storageField.Name);
+                var dbColumnName = schemaColumnName;
 
                 if (!storageField.IsQuotedName)
                 {
                     dbColumnName = dbColumnName.ToLower();
                 }
 
-                m_text.AppendLine("            #region " + dbColumnName2);
+                m_text.AppendLine("            #region " + schemaColumnName);
                 m_text.AppendLine();
 
                 m_text.AppendLine("            {");
-                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + dbColumnName2 + "\" + Environment.NewLine + columnsText);");
+                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + schemaColumnName + "\" + Environment.NewLine + columnsText);");
                 m_text.AppendLine("                var columnInfo = columns[@\"" + dbColumnName + "\"];");
                 m_text.AppendLine("                columns.Remove(@\"" + dbColumnName + "\");");
                 // Identity, availability and revision columns are always expected to be non-null
@@ -759,19 +759,19 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             if (schemaMapper.AvailableField != null)
             {
                 var storageField = (Schem.SchemaMapperAvailableFieldStoragePostgreSql)schemaMapper.AvailableField.Storage;
-                var dbColumnName2 = Schem.SchemaMapperBuilder.BuildDbColumnName(schemaMapper.AvailableField.Name, storageField.Name);
-                var dbColumnName = dbColumnName2;
+                var schemaColumnName = Schem.SchemaMapperBuilder.BuildDbColumnName(schemaMapper.AvailableField.Name, storageField.Name);
+                var dbColumnName = schemaColumnName;
 
                 if (!storageField.IsQuotedName)
                 {
                     dbColumnName = dbColumnName.ToLower();
                 }
 
-                m_text.AppendLine("            #region " + dbColumnName2);
+                m_text.AppendLine("            #region " + schemaColumnName);
                 m_text.AppendLine();
 
                 m_text.AppendLine("            {");
-                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + dbColumnName2 + "\" + Environment.NewLine + columnsText);");
+                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + schemaColumnName + "\" + Environment.NewLine + columnsText);");
                 m_text.AppendLine("                var columnInfo = columns[@\"" + dbColumnName + "\"];");
                 m_text.AppendLine("                columns.Remove(@\"" + dbColumnName + "\");");
                 m_text.AppendLine("                Assert.IsFalse(columnInfo.IsNullable, columnsText);");
@@ -785,19 +785,19 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             if (schemaMapper.RevisionField != null)
             {
                 var storageField = (Schem.SchemaMapperRevisionFieldStoragePostgreSql)schemaMapper.RevisionField.Storage;
-                var dbColumnName2 = Schem.SchemaMapperBuilder.BuildDbColumnName(schemaMapper.RevisionField.Name, storageField.Name);
-                var dbColumnName = dbColumnName2;
+                var schemaColumnName = Schem.SchemaMapperBuilder.BuildDbColumnName(schemaMapper.RevisionField.Name, storageField.Name);
+                var dbColumnName = schemaColumnName;
 
                 if (!storageField.IsQuotedName)
                 {
                     dbColumnName = dbColumnName.ToLower();
                 }
 
-                m_text.AppendLine("            #region " + dbColumnName2);
+                m_text.AppendLine("            #region " + schemaColumnName);
                 m_text.AppendLine();
 
                 m_text.AppendLine("            {");
-                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + dbColumnName2 + "\" + Environment.NewLine + columnsText);");
+                m_text.AppendLine("                Assert.IsTrue(columns.ContainsKey(@\"" + dbColumnName + "\"), @\"" + schemaColumnName + "\" + Environment.NewLine + columnsText);");
                 m_text.AppendLine("                var columnInfo = columns[@\"" + dbColumnName + "\"];");
                 m_text.AppendLine("                columns.Remove(@\"" + dbColumnName + "\");");
                 m_text.AppendLine("                Assert.IsFalse(columnInfo.IsNullable, columnsText);");

@@ -41,7 +41,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
         /// </summary>
         public string Name {
             get {
-                return SchemaModel.FileNameRevision;
+                return SchemaModel.FieldNameRevision;
             }
         }
 

@@ -122,8 +122,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem
             return schemaModel;
         }
 
-        public static readonly string FileNameRevision = "Revision";
-        public static readonly string FileNameIdentity = "Id";
+        public static readonly string FieldNameRevision = "Revision";
+        public static readonly string FieldNameIdentity = "Id";
 
         public static SchemaModel FromType(Type type)
         {
