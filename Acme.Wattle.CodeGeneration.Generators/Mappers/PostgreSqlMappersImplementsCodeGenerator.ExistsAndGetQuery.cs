@@ -806,9 +806,9 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                             .Append(pointRevision.ColumnName);
                     }
 
-                    foreach (var fieldOrNull in schemaMapper.Fields)
+                    foreach (var field in schemaMapper.Fields)
                     {
-                        var point = new FieldNamesPoint(fieldOrNull);
+                        var point = new FieldNamesPoint(field);
                         sqlText
                             .AppendLine(",");
                         sqlText
@@ -880,9 +880,9 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                                           (--columnIndexesLeft == 0 ? ");" : ","), false);
                             }
 
-                            foreach (var fieldOrNull in schemaMapper.Fields)
+                            foreach (var field in schemaMapper.Fields)
                             {
-                                var point = new FieldNamesPoint(fieldOrNull);
+                                var point = new FieldNamesPoint(field);
                                 mctCodeText
                                     .Line("    out var " + point.IndexReaderName +
                                           (--columnIndexesLeft == 0 ? ");" : ","), false);
@@ -913,9 +913,9 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                                               (--readArgumentsLeft == 0 ? ");" : ","), false);
                                 }
 
-                                foreach (var fieldOrNull in schemaMapper.Fields)
+                                foreach (var field in schemaMapper.Fields)
                                 {
-                                    var point = new FieldNamesPoint(fieldOrNull);
+                                    var point = new FieldNamesPoint(field);
                                     mctCodeText
                                         .Line("    " + point.IndexReaderName +
                                               (--readArgumentsLeft == 0 ? ");" : ","), false);

@@ -31,7 +31,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             [NotNull] string methodName,
             [NotNull] string methodDescription,
             // ReSharper disable once InconsistentNaming
-            [NotNull] [ItemNotNull] (string csTypeName, string parameterName, string methodDescription, SchemaMapperField field, bool isArray)[] methodParameters)
+            [NotNull] [ItemNotNull] (string csTypeName, string parameterName, string parameterDescription, SchemaMapperField field, bool ignoreDbSize)[] methodParameters)
         {
             // Each piece starts with ", " so it can be appended straight after "IMappersSession
             // session". With an empty parameter array, both strings stay empty and the signature
@@ -51,7 +51,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 .Line("/// <param name=\"exception\">Исключение мапппера.</param>");
             foreach (var methodParameter in methodParameters)
             {
-                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.methodDescription + "</param>");
+                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.parameterDescription + "</param>");
             }
             // If no other part of the partial class implements this hook, the C# compiler removes
             // every call to it together with the evaluation of its arguments.
@@ -68,7 +68,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             mct.Line("/// <param name=\"session\">Сессия БД.</param>");
             foreach (var methodParameter in methodParameters)
             {
-                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.methodDescription + "</param>");
+                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.parameterDescription + "</param>");
             }
             if (isMayHide)
             {
@@ -167,8 +167,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                             }
                             foreach (var field in schemaMapper.Fields)
                             {
-                                var p = new FieldNamesPoint(field);
-                                mct.Line("    out var " + p.IndexReaderName + (--indexCount == 0 ? ");" : ","));
+                                var point = new FieldNamesPoint(field);
+                                mct.Line("    out var " + point.IndexReaderName + (--indexCount == 0 ? ");" : ","));
                             }
                             mct.Line();
 
@@ -185,8 +185,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                             }
                             foreach (var field in schemaMapper.Fields)
                             {
-                                var p = new FieldNamesPoint(field);
-                                mct.Line("    " + p.IndexReaderName + (--indexCount == 0 ? ");" : ","));
+                                var point = new FieldNamesPoint(field);
+                                mct.Line("    " + point.IndexReaderName + (--indexCount == 0 ? ");" : ","));
                             }
 
                             if (schemaMapper.RevisionField != null)
@@ -240,7 +240,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             [NotNull] string methodNameNotAsync,
             [NotNull] string methodDescription,
             // ReSharper disable once InconsistentNaming
-            [NotNull] [ItemNotNull] (string csTypeName, string parameterName, string methodDescription, SchemaMapperField field, bool isArray)[] methodParameters)
+            [NotNull] [ItemNotNull] (string csTypeName, string parameterName, string parameterDescription, SchemaMapperField field, bool ignoreDbSize)[] methodParameters)
         {
             var methodParametersText = "";
             var methodParametersNamesText = "";
@@ -256,7 +256,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             mct.Line("/// <param name=\"session\">Сессия БД.</param>");
             foreach (var methodParameter in methodParameters)
             {
-                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.methodDescription + "</param>");
+                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.parameterDescription + "</param>");
             }
             mct.Line("/// <param name=\"cancellationToken\">Токен отмены.</param>");
             if (isMayHide)
@@ -329,8 +329,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         }
                         foreach (var field in schemaMapper.Fields)
                         {
-                            var p = new FieldNamesPoint(field);
-                            mct.Line("int " + p.IndexReaderName + ";");
+                            var point = new FieldNamesPoint(field);
+                            mct.Line("int " + point.IndexReaderName + ";");
                         }
 
                         if (schemaMapper.IsCached == true && schemaMapper.UpdateCacheOnEnumerator == true)
@@ -370,8 +370,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         }
                         foreach (var field in schemaMapper.Fields)
                         {
-                            var p = new FieldNamesPoint(field);
-                            mct.Line("    out " + p.IndexReaderName + (--indexCount == 0 ? ");" : ","));
+                            var point = new FieldNamesPoint(field);
+                            mct.Line("    out " + point.IndexReaderName + (--indexCount == 0 ? ");" : ","));
                         }
 
                         mct.EndCriticalSectionAsync(() => mct.Line("CatchExceptionOn" + methodNameNotAsync + "(session, exception" + methodParametersNamesText + ");"), "session")
@@ -405,8 +405,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                             }
                             foreach (var field in schemaMapper.Fields)
                             {
-                                var p = new FieldNamesPoint(field);
-                                mct.Line("    " + p.IndexReaderName + (--indexCount == 0 ? ");" : ","));
+                                var point = new FieldNamesPoint(field);
+                                mct.Line("    " + point.IndexReaderName + (--indexCount == 0 ? ");" : ","));
                             }
 
                             if (schemaMapper.RevisionField != null)
@@ -462,7 +462,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             [NotNull] string methodName,
             [NotNull] string methodDescription,
             // ReSharper disable once InconsistentNaming
-            [NotNull] [ItemNotNull] (string csTypeName, string parameterName, string methodDescription, SchemaMapperField field, bool isArray)[] methodParameters)
+            [NotNull] [ItemNotNull] (string csTypeName, string parameterName, string parameterDescription, SchemaMapperField field, bool ignoreDbSize)[] methodParameters)
         {
             var methodParametersText = "";
             var methodParametersNamesText = "";
@@ -479,7 +479,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 .Line("/// <param name=\"exception\">Исключение мапппера.</param>");
             foreach (var methodParameter in methodParameters)
             {
-                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.methodDescription + "</param>");
+                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.parameterDescription + "</param>");
             }
             mct.Line("partial void CatchExceptionOn" + methodName + "(IMappersSession session, Exception exception" + methodParametersText + ");")
                 .Line();
@@ -490,7 +490,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
             mct.Line("/// <param name=\"session\">Сессия БД.</param>");
             foreach (var methodParameter in methodParameters)
             {
-                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.methodDescription + "</param>");
+                mct.Line("/// <param name=\"" + methodParameter.parameterName + "\">" + methodParameter.parameterDescription + "</param>");
             }
             if (isMayHide)
             {
@@ -551,8 +551,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         }
                         foreach (var field in schemaMapper.Fields)
                         {
-                            var p = new FieldNamesPoint(field);
-                            mct.Line("int " + p.IndexReaderName + ";");
+                            var point = new FieldNamesPoint(field);
+                            mct.Line("int " + point.IndexReaderName + ";");
                         }
 
                         if (schemaMapper.IsCached == true && schemaMapper.UpdateCacheOnEnumerator == true)
@@ -588,8 +588,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                         }
                         foreach (var field in schemaMapper.Fields)
                         {
-                            var p = new FieldNamesPoint(field);
-                            mct.Line("    out " + p.IndexReaderName + (--indexCount == 0 ? ");" : ","));
+                            var point = new FieldNamesPoint(field);
+                            mct.Line("    out " + point.IndexReaderName + (--indexCount == 0 ? ");" : ","));
                         }
 
                         mct.EndCriticalSection(() => mct.Line("CatchExceptionOn" + methodName + "(session, exception" + methodParametersNamesText + ");"), "session")
@@ -620,8 +620,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                             }
                             foreach (var field in schemaMapper.Fields)
                             {
-                                var p = new FieldNamesPoint(field);
-                                mct.Line("    " + p.IndexReaderName + (--indexCount == 0 ? ");" : ","));
+                                var point = new FieldNamesPoint(field);
+                                mct.Line("    " + point.IndexReaderName + (--indexCount == 0 ? ");" : ","));
                             }
 
                             if (schemaMapper.RevisionField != null)

@@ -225,22 +225,18 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
             // Name, Type, Description and the Storage element are read with the required-read
             // helpers; the other attributes and the Query element are optional and keep the
             // constructor defaults when missing.
-            XAttribute nameAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name);
-            result.Name = nameAttribute.Value;
+            result.Name = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name).Value;
 
-            XAttribute typeAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type);
-            result.Type = CodeGeneratorHelpers.ReadType(typeAttribute);
+            result.Type = CodeGeneratorHelpers.ReadType(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type));
             if(XmlReadHelpers.TryReadAttribute(node, XmlElementsSchemaModel.Attributes.IsNullableType, out XAttribute isNullableTypeAttribute)) {
                 result.IsNullableType = XmlReadHelpers.ReadBool(isNullableTypeAttribute);
             }
 
-            XAttribute descriptionAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Description);
-            result.Description = descriptionAttribute.Value;
+            result.Description = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Description).Value;
 
-            XElement nodeStorage = XmlReadHelpers.ReadElement(node, XmlElementsSchemaModel.Nodes.Storage);
             // The storage argument picks which concrete storage class the element is read into, so
             // the same XML has to be loaded with the storage kind it was written for.
-            result.Storage = BaseSchemaMapperFieldStorage.FromXml(nodeStorage, storage);
+            result.Storage = BaseSchemaMapperFieldStorage.FromXml(XmlReadHelpers.ReadElement(node, XmlElementsSchemaModel.Nodes.Storage), storage);
 
             if(XmlReadHelpers.TryReadElement(node, XmlElementsSchemaModel.Nodes.Query, out XElement nodeQuery)) {
                 result.Query = SchemaMapperFieldQuery.FromXml(nodeQuery, storage);

@@ -84,14 +84,11 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
 
             SchemaMapperFieldQuery result = new SchemaMapperFieldQuery();
 
-            XAttribute idAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Id);
             // A Guid is stored as given; no new identifier is generated on load, so a loaded query
             // keeps the Id it was saved with.
-            result.Id = XmlReadHelpers.ReadGuid(idAttribute);
-            XAttribute whereAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Where);
-            result.Where = XmlReadHelpers.ReadBool(whereAttribute);
-            XAttribute orderAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Order);
-            result.Order = XmlReadHelpers.ReadBool(orderAttribute);
+            result.Id = XmlReadHelpers.ReadGuid(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Id));
+            result.Where = XmlReadHelpers.ReadBool(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Where));
+            result.Order = XmlReadHelpers.ReadBool(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Order));
 
             if(XmlReadHelpers.TryReadElement(node, XmlElementsSchemaModel.Nodes.Storage, out XElement nodeStorage)) {
                 // The storage argument decides which concrete query storage class the element is

@@ -94,12 +94,9 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
 
             var result = new SchemaMapperFieldStoragePostgreSql();
 
-            XAttribute nameAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name);
-            result.Name = nameAttribute.Value;
-            XAttribute isNullAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.IsNull);
-            result.IsNull = XmlReadHelpers.ReadBool(isNullAttribute);
-            XAttribute typeAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type);
-            result.Type = XmlReadHelpers.ReadEnum<LocalNpgsqlDbType>(typeAttribute);
+            result.Name = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name).Value;
+            result.IsNull = XmlReadHelpers.ReadBool(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.IsNull));
+            result.Type = XmlReadHelpers.ReadEnum<LocalNpgsqlDbType>(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type));
             if(XmlReadHelpers.TryReadAttribute(node, XmlElementsSchemaModel.Attributes.Size, out XAttribute sizeAttribute)) {
                 result.Size = XmlReadHelpers.ReadInt32(sizeAttribute);
             }

@@ -85,14 +85,11 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
 
             var result = new SchemaMapperFieldStorageSqlServer();
 
-            XAttribute nameAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name);
-            result.Name = nameAttribute.Value;
+            result.Name = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Name).Value;
             // IsNull and Type are required on load, although here the attribute reads have no
             // defaults to fall back on.
-            XAttribute isNullAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.IsNull);
-            result.IsNull = XmlReadHelpers.ReadBool(isNullAttribute);
-            XAttribute typeAttribute = XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type);
-            result.Type = XmlReadHelpers.ReadEnum<SqlDbType>(typeAttribute);
+            result.IsNull = XmlReadHelpers.ReadBool(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.IsNull));
+            result.Type = XmlReadHelpers.ReadEnum<SqlDbType>(XmlReadHelpers.ReadAttribute(node, XmlElementsSchemaModel.Attributes.Type));
             if(XmlReadHelpers.TryReadAttribute(node, XmlElementsSchemaModel.Attributes.Size, out XAttribute sizeAttribute)) {
                 result.Size = XmlReadHelpers.ReadInt32(sizeAttribute);
             }

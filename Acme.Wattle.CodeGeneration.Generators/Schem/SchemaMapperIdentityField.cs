@@ -45,7 +45,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
         /// </summary>
         public string Name {
             get {
-                return "Id";
+                return SchemaModel.FieldNameIdentity;
             }
         }
 
@@ -119,11 +119,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
 
             // Both child elements are required on load; the storage argument selects the concrete
             // identity storage class.
-            XElement nodeStorage = XmlReadHelpers.ReadElement(node, XmlElementsSchemaModel.Nodes.Storage);
-            result.Storage = BaseSchemaMapperIdentityFieldStorage.FromXml(nodeStorage, storage);
-
-            XElement nodeQuery = XmlReadHelpers.ReadElement(node, XmlElementsSchemaModel.Nodes.Query);
-            result.Query = SchemaMapperFieldQuery.FromXml(nodeQuery, storage);
+            result.Storage = BaseSchemaMapperIdentityFieldStorage.FromXml(XmlReadHelpers.ReadElement(node, XmlElementsSchemaModel.Nodes.Storage), storage);
+            result.Query = SchemaMapperFieldQuery.FromXml(XmlReadHelpers.ReadElement(node, XmlElementsSchemaModel.Nodes.Query), storage);
             return result;
         }
 

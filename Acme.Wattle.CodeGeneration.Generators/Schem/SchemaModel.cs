@@ -147,10 +147,10 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem
                 Storage = attSchemaMappers.Storage,
                 CodeGeneration = new SchemaMappersCodeGeneration
                 {
-                    MappersCommonNamespaceName = attSchemaMappers.MappersCommonNamespaceName.Replace("%Namespace%", attSchemaMappers.Namespace).Replace("%Storage%", attSchemaMappers.Storage.ToString()),
-                    MappersIntefacesNamespaceName = attSchemaMappers.MappersIntefacesNamespaceName.Replace("%Namespace%", attSchemaMappers.Namespace).Replace("%Storage%", attSchemaMappers.Storage.ToString()),
-                    MappersImplementsNamespaceName = attSchemaMappers.MappersImplementsNamespaceName.Replace("%Namespace%", attSchemaMappers.Namespace).Replace("%Storage%", attSchemaMappers.Storage.ToString()),
-                    MappersTestsNamespaceName = attSchemaMappers.MappersTestsNamespaceName.Replace("%Namespace%", attSchemaMappers.Namespace).Replace("%Storage%", attSchemaMappers.Storage.ToString()),
+                    MappersCommonNamespaceName = attSchemaMappers.MappersCommonNamespaceName.Replace(SchemaMappersAttribute.PlaceHolderNamespaceName, attSchemaMappers.Namespace).Replace(SchemaMappersAttribute.PlaceHolderStorage, attSchemaMappers.Storage.ToString()),
+                    MappersIntefacesNamespaceName = attSchemaMappers.MappersIntefacesNamespaceName.Replace(SchemaMappersAttribute.PlaceHolderNamespaceName, attSchemaMappers.Namespace).Replace(SchemaMappersAttribute.PlaceHolderStorage, attSchemaMappers.Storage.ToString()),
+                    MappersImplementsNamespaceName = attSchemaMappers.MappersImplementsNamespaceName.Replace(SchemaMappersAttribute.PlaceHolderNamespaceName, attSchemaMappers.Namespace).Replace(SchemaMappersAttribute.PlaceHolderStorage, attSchemaMappers.Storage.ToString()),
+                    MappersTestsNamespaceName = attSchemaMappers.MappersTestsNamespaceName.Replace(SchemaMappersAttribute.PlaceHolderNamespaceName, attSchemaMappers.Namespace).Replace(SchemaMappersAttribute.PlaceHolderStorage, attSchemaMappers.Storage.ToString()),
                     UnitTestCategoryName = attSchemaMappers.UnitTestCategoryName,
                     UnitTestTimeout = attSchemaMappers.UnitTestTimeout
                 }
