@@ -178,10 +178,6 @@ namespace Acme.Wattle.CodeGeneration.Common
                 DbSize = new OptionalValue<int>();
                 DbColumnName = new OptionalValue<string>();
                 DbColumnTypeName = new OptionalValue<string>();
-
-                // This replaces the instance created a few lines above, so the property ends up
-                // with a fresh unset value either way.
-                DbColumnTypeName = new OptionalValue<string>();
                 IsNullableType = new OptionalValue<bool>();
             }
 

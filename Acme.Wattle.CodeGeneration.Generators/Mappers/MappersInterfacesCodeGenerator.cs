@@ -96,7 +96,6 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                 .Add("Acme.Wattle.Mappers.Interfaces")
                 .Add("Acme.Wattle.Mappers")
                 .Add("Acme.Wattle.Mappers.Primitives")
-                .Add("Acme.Wattle.Mappers.Primitives")
                 .Add("Acme.Wattle.DomainObjects.Interfaces")
                 .Add("Acme.Wattle.Mappers.PostgreSql", generatePartitions)
                 .Add("System.Runtime.Serialization")

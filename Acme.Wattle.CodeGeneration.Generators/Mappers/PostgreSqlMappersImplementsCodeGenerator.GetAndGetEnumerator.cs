@@ -88,8 +88,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
                     .Line().BeginCriticalSection();
 
                 // The cache is consulted only when an identity parameter name is given and
-                // IsCached is exactly true; a null IsCached counts as false. A cache hit returns
-                // before any command is created.
+                // IsCached is set. A cache hit returns before any command is created.
                 if (methodParameterNameIdentity != null && schemaMapper.IsCached == true)
                 {
                     mct.Line("if (TryGetFromCache(" + methodParameterNameIdentity + ", out var cacheResult))")
@@ -133,8 +132,8 @@ namespace Acme.Wattle.CodeGeneration.Generators.Mappers
 
                     mct.Line();
 
-                    // Prepare is emitted only when IsPrepared is exactly true, and always before
-                    // the command is executed.
+                    // Prepare is emitted only when IsPrepared is set, and always before the command
+                    // is executed.
                     if (schemaMapper.IsPrepared == true)
                     {
                         mct.Line("command.Prepare();");
