@@ -68,7 +68,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
         /// Создает новый объект, являющийся копией текущего экземпляра.
         /// </summary>
         public SchemaMapperFieldQueryStoragePostgreSql Clone() {
-            // The typed Clone goes through ICloneable, which the base class presumably routes to
+            // The typed Clone goes through ICloneable, which the base class routes to
             // DoClone below.
             return (SchemaMapperFieldQueryStoragePostgreSql)((ICloneable)this).Clone();
         }

@@ -67,7 +67,7 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem {
         /// Создает новый объект, являющийся копией текущего экземпляра.
         /// </summary>
         public SchemaMapperFieldQueryStorageSqlServer Clone() {
-            // The typed Clone goes through ICloneable, which the base class presumably routes to
+            // The typed Clone goes through ICloneable, which the base class routes to
             // DoClone below.
             return (SchemaMapperFieldQueryStorageSqlServer)((ICloneable)this).Clone();
         }

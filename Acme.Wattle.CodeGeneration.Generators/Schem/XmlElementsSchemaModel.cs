@@ -59,10 +59,6 @@ namespace Acme.Wattle.CodeGeneration.Generators.Schem
             public static readonly String MaxPageSize = "MaxPageSize";
             public static readonly String Where = "Where";
             public static readonly String Order = "Order";
-            /// <summary>
-            /// Some members are declared with string and others with String; both name the same
-            /// type.
-            /// </summary>
             public static readonly string EvaluatedValue = "EvaluatedValue";
             public static readonly string UnitTestTimeout = "UnitTestTimeout";
             public static readonly string UnitTestCategory = "UnitTestCategory";
