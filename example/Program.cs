@@ -1,4 +1,4 @@
-// The start: does the C# compiler's part as host. It runs the four source generators through
+// Does the C# compiler's part as host: runs the four source generators through
 // Roslyn's CSharpGeneratorDriver over a DbMappers.Schema.xml and writes every generated source
 // into a folder. Without a schema path it first writes one from the attributed SampleSchema class.
 using System;
